@@ -1,0 +1,47 @@
+using System.Dynamic;
+using System.Security.Cryptography;
+using Microsoft.Win32;
+
+namespace Act.Outlook.API
+{
+    internal static class Crypto
+    {
+        internal static string Decrypt(string inPassword)
+        {
+            Act.Security.Cryptography.Security security = new Act.Security.Cryptography.Security();
+            Act.Security.Cryptography.DebugHelper.InitDebugSession(out security);
+            return security.Decrypt(inPassword);
+        }
+
+      
+        /// <summary>
+        /// Returns an ExpandoObject; it has no members at all when the registry key is absent, so
+        /// dynamic reads of User and the other fields will throw.
+        /// </summary>
+        internal static object GetAuthBundle()
+        {
+            object result = new ExpandoObject();
+
+            RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\ACT\APFWOutlookAddressBooks\1");
+            if (key == null)
+                return result;
+
+            // A value that is missing comes back as an empty string instead of null.
+            string user = key.GetValue("user") is object regValue? regValue.ToString(): string.Empty;
+            string password = key.GetValue("password") is object regValue2? regValue2.ToString(): string.Empty;
+            // Decrypt is called even on an empty stored password.
+            password = Decrypt(password);
+            string host = key.GetValue("host") is object regValue3? regValue3.ToString(): string.Empty;
+            string database = key.GetValue("database") is object regValue4? regValue4.ToString(): string.Empty;
+            string webApiUrl = key.GetValue("WebAPIURL") is object regValue5? regValue5.ToString(): string.Empty;
+
+            (result as dynamic).User = user;
+            (result as dynamic).Password = password;
+            (result as dynamic).Host = host;
+            (result as dynamic).Database = database;
+            (result as dynamic).WebAPIUrl = webApiUrl;
+
+            return result;
+        }
+    }
+}
