@@ -1,7 +1,6 @@
 using Act.WebAPI;
 using Act.WebAPI.Contracts;
 using Act.WebAPI.Repository;
-using Act.Outlook.API.Services.Caching;
 using Act.Outlook.API.Services.Integration;
 using Act.Outlook.API.Services.Preferences;
 using System;

@@ -1,4 +1,3 @@
-using Act.Outlook.API.Services.Dependency;
 using Act.Outlook.API.Services.Preferences;
 
 namespace Act.Outlook.API.Services.Activities

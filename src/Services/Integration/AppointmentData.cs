@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-using Act.Outlook.API.Services.Dependency;
 
 using ActOutlookAddIn;
 

@@ -79,7 +79,7 @@ namespace Act.Outlook.API.Services.Integration
         /// the collection again. A null type set accepts every recipient.
         /// </summary>
         public static IEnumerable<RecipientInfo> DeconstructRecipients(Recipients recipients, ILogSupport log,
-            HashSet<OlMailRecipientType> recipientTypes, bool excludeExchangeUsers)
+            HashSet<OlMailRecipientType> recipientTypes = null, bool excludeExchangeUsers = false)
         {
             foreach (Recipient recipient in recipients)
                 if (recipientTypes == null || recipientTypes.Contains((OlMailRecipientType)recipient.Type))

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Act.Outlook.API.Services.Dependency;
 using Act.WebAPI.Repository;
 
 namespace Act.Outlook.API.Services.Localization

@@ -1,0 +1,8 @@
+namespace Act.Outlook.API.Services.Activities
+{
+    public enum EmailOrigination
+    {
+        Recieved,
+        Sent
+    }
+}

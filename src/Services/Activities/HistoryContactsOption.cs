@@ -1,0 +1,10 @@
+namespace Act.Outlook.API.Services.Activities
+{
+    public enum HistoryContactsOption
+    {
+        From,
+        To,
+        CarbonCopy,
+        All
+    }
+}

@@ -1,0 +1,6 @@
+namespace Act.Outlook.API.Services.Companies
+{
+    public interface ICompanyService
+    {
+    }
+}

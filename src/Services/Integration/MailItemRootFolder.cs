@@ -1,0 +1,9 @@
+namespace Act.Outlook.API.Services.Integration
+{
+    public enum MailItemRootFolder
+    {
+        Unknown,
+        Inbox,
+        Sent
+    }
+}

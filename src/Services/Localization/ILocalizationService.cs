@@ -1,0 +1,7 @@
+namespace Act.Outlook.API.Services.Localization
+{
+    public interface ILocalizationService
+    {
+        string GetLocalizedCaptionText(string propertyName, string defaultValue);
+    }
+}
