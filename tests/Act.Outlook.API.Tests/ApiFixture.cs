@@ -30,7 +30,7 @@ namespace Act.Outlook.API.Tests
     {
         public const string ProductKey = @"ACT\APFWOutlookAddressBooks";
         public const string Me = "chris@example.com";
-        public const string Known = "pat@client.com";
+        public const string Known = "Pat@Client.com";
 
         public ServerDatabase Sales { get; }
         public AddinAPIHelper Helper { get; }
