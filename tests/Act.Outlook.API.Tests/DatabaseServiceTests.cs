@@ -48,6 +48,9 @@ namespace Act.Outlook.API.Tests
             Assert.Equal(new[] { "GHOST" }, summary["FAILED"].Select(p => p.Key));
             Assert.Equal("true", _api.Sales.Preferences.Single(p => p.Name == "U1_EMAIL/ACTEMAIL/HISTORYPRIVATE").Value);
             Assert.True(new OptionsWrapper(Db).SentHistoryIsPrivate);
+            var again = new SystemPreferenceList { new SystemPreference("U1_EMAIL/ACTEMAIL/HISTORYPRIVATE", "false") };
+            Assert.True((await preferences.SavePreferenceChanges(again)).ContainsKey("EDITED"));
+            Assert.Equal("false", _api.Sales.Preferences.Single(p => p.Name == "U1_EMAIL/ACTEMAIL/HISTORYPRIVATE").Value);
 
             Assert.True(await preferences.LoadPreferences());
             Assert.False(preferences.Preferences.ContainsKey("GHOST"));

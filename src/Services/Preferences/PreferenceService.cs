@@ -189,8 +189,8 @@ namespace Act.Outlook.API.Services.Preferences
             {
                 _logSupport.LogDebug($@"preferencesResponse.StatusCode {result.StatusCode} - Id {result.Result.Id}");
                 changeSummary.AddToChangeSummary(changeSummary, AddedMsg, chgPreference);
-                // The stored entry has no Id because the server's result is not copied back, so a
-                // later update would PUT with that Id.
+                // The stored entry takes the server's new Id, so a later update PUTs to it.
+                preference.Id = result.Result.Id;
                 Preferences.Add(preference.Name, preference);
             }
             else
