@@ -70,11 +70,9 @@ namespace Act.WebAPI.Repository
         protected ClientBase(ActDatabaseConfiguration configuration, ILogSupport log)
         {
             Configuration = configuration;
-            Log = log;
         }
 
         public ActDatabaseConfiguration Configuration { get; }
-        protected ILogSupport Log { get; }
 
         protected Task<ApiResponse<T>> Call<T>(Func<ServerDatabase, ApiResponse<T>> call)
         {

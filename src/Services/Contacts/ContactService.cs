@@ -15,9 +15,6 @@ namespace Act.Outlook.API.Services.Contacts
     public class ContactService : IContactService
     {
         private readonly ILogSupport _logSupport;
-        private readonly IApiClient _apiClient;
-        private readonly CompaniesClient _companiesClient;
-        private readonly IGroupsClient _groupsClient;
         private readonly IMetadataClient _metadataClient;
         private readonly IContactsClient _contactsClient;
         private List<Field> _contactFields;
@@ -26,9 +23,6 @@ namespace Act.Outlook.API.Services.Contacts
 
         public ContactService(IApiClient client, CompaniesClient companies, IGroupsClient groups, IMetadataClient metadata, ILogSupport logSupport, IContactsClient contacts)
         {
-            _apiClient = client;
-            _companiesClient = companies;
-            _groupsClient = groups;
             _metadataClient = metadata;
             _logSupport = logSupport;
             _contactsClient = contacts;
