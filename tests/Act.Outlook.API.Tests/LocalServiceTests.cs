@@ -67,6 +67,9 @@ namespace Act.Outlook.API.Tests
             Assert.Equal("Welcome back", templates.GetTemplates().Single().Name);
             Assert.Equal("<p>Hi again</p>", templates.GetTemplateBody("t1"));
             Assert.Equal(string.Empty, templates.GetTemplateBody("t2"));
+
+            new TemplateService().Save(new TemplateDescription { Id = "t2", Name = "Follow up", Description = "After a start" }, "<p>Any news?</p>");
+            Assert.Equal(new[] { "t1", "t2" }, templates.GetTemplates().Select(t => t.Id));
         }
 
         [Fact]

@@ -40,6 +40,7 @@ namespace Act.Outlook.API.Services.Templates
 
         public void Save(TemplateDescription description, string body)
         {
+            Ensure();
             // An existing id keeps its object and takes the new Name and Description. A new id is
             // stored by reference, not cloned.
             var item = _descriptions.FirstOrDefault(d => d.Id == description.Id);
