@@ -175,6 +175,7 @@ namespace Act.Outlook.API.Tests
             Assert.False(entity.IsPropertyBound("Details"));
             Assert.False(entity.IsPropertyBound(null));
 
+            tab.Fields.Add(new NumericField { BindProperty = "Duration", Caption = "Minutes" });
             tab.Fields.Add(new PicklistField { BindProperty = "Priority", Caption = "Priority", PicklistId = "pl9", PicklistDescription = "Priorities" });
             var document = new XmlDocument();
             document.LoadXml(entity.GetSchemaDocument());
@@ -192,7 +193,7 @@ namespace Act.Outlook.API.Tests
         private static string[] Describe(EditableEntity entity)
         {
             return entity.HeaderFields.Concat(entity.Tabs.SelectMany(t => t.Fields))
-                         .Select(f => $"{f.GetControlName()} {f.BindProperty} {f.Caption}").ToArray();
+                         .Select(f => $"{f.GetControlName()} {f.BindProperty} {f.Caption} {(f as DateField)?.DateOnly}").ToArray();
         }
     }
 }

@@ -3,8 +3,8 @@ using System.Xml;
 namespace Act.Outlook.API.Services.CustomField
 {
 	/// <summary>
-	/// DateOnly is not written to or read from XML, so after a round trip it comes from the element
-	/// name alone.
+	/// DateOnly is not written to or read from XML as a value: the element name, DateField or
+	/// DateTimeField, carries it.
 	/// </summary>
 	public class DateField : BaseField, IEditableField
 	{
@@ -18,7 +18,7 @@ namespace Act.Outlook.API.Services.CustomField
 
 		public string GetControlName()
 		{
-			return "DateField";
+			return DateOnly ? "DateField" : "DateTimeField";
 		}
 
 		protected static void _impConfigure(DateField field, XmlNode node)

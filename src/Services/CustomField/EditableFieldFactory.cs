@@ -33,6 +33,7 @@ namespace Act.Outlook.API.Services.CustomField
 				case "decimal":
 					return new NumericField();
 				case "numberfield":
+				case "numericfield":
 					return new NumericField();
 				case "timefield":
 					return new TimeField();
