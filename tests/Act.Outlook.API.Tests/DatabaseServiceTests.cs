@@ -46,6 +46,7 @@ namespace Act.Outlook.API.Tests
             Assert.Equal(new[] { "Allow_Email_Attachments" }, summary["EDITED"].Select(p => p.Key));
             Assert.Equal(new[] { "U1_EMAIL/ACTEMAIL/HISTORYPRIVATE" }, summary["ADDED"].Select(p => p.Key));
             Assert.Equal(new[] { "GHOST" }, summary["FAILED"].Select(p => p.Key));
+            Assert.Equal("1", preferences.Preferences["GHOST"].Value);
             Assert.Equal("true", _api.Sales.Preferences.Single(p => p.Name == "U1_EMAIL/ACTEMAIL/HISTORYPRIVATE").Value);
             Assert.True(new OptionsWrapper(Db).SentHistoryIsPrivate);
             var again = new SystemPreferenceList { new SystemPreference("U1_EMAIL/ACTEMAIL/HISTORYPRIVATE", "false") };

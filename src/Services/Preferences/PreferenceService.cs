@@ -153,8 +153,9 @@ namespace Act.Outlook.API.Services.Preferences
 
         private async Task UpdatePreference(Preference preference, SystemPreference chgPreference, ChangeSummary changeSummary)
         {
-            // The in-memory object is changed before the PUT. A failed PUT leaves the new value in
-            // Preferences anyway.
+            // The in-memory object is changed before the PUT. A failed PUT puts the previous value
+            // back.
+            var previousValue = preference.Value;
             preference.Value = chgPreference.Value;
             _logSupport.LogDebug($@"{nameof(UpdatePreference)}({preference.Name} [{preference.Value}])");
             var result = await _apiClient.PreferencesPutAsync(preference.Id, preference).ConfigureAwait(false);
@@ -169,6 +170,7 @@ namespace Act.Outlook.API.Services.Preferences
             {
                 _logSupport.LogDebug($@"preferencesResponse.StatusCode {result.StatusCode}");
                 changeSummary.AddToChangeSummary(changeSummary, FailedMsg, chgPreference);
+                preference.Value = previousValue;
             }
            
         }
