@@ -28,6 +28,8 @@ namespace Act.WebAPI
         /// <summary>Attachments by history id.</summary>
         public Dictionary<string, List<Attachment>> Attachments { get; } = new Dictionary<string, List<Attachment>>();
         public List<ActivityOccurrence> Activities { get; } = new List<ActivityOccurrence>();
+        /// <summary>The bearer tokens issued at sign-in.</summary>
+        public HashSet<string> Tokens { get; } = new HashSet<string>();
 
         public void AddUser(UserInfo user, string password)
         {

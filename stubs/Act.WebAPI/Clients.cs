@@ -1,6 +1,7 @@
 // Stand-in for the CRM web API client library (Act.WebAPI.Repository): each client answers from
 // the in-memory server in ActServer.cs for the database its configuration names, NotFound when
-// the server does not hold that database. Records are copied in and out, as over the wire.
+// the server does not hold that database and Unauthorized without a token it issued at sign-in.
+// Records are copied in and out, as over the wire.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -74,13 +75,16 @@ namespace Act.WebAPI.Repository
 
         public ActDatabaseConfiguration Configuration { get; }
 
-        protected Task<ApiResponse<T>> Call<T>(Func<ServerDatabase, ApiResponse<T>> call)
+        /// <summary>Runs the call on the configured database: Unauthorized without a token it issued, unless signing in.</summary>
+        protected Task<ApiResponse<T>> Call<T>(Func<ServerDatabase, ApiResponse<T>> call, bool signIn = false)
         {
             var database = ActServer.GetDatabase(Configuration.ActDatabaseName);
             if (database == null)
                 return Task.FromResult(Answer<T>(HttpStatusCode.NotFound));
             lock (database)
             {
+                if (!signIn && !database.Tokens.Contains(Configuration.BearerToken ?? string.Empty))
+                    return Task.FromResult(Answer<T>(HttpStatusCode.Unauthorized));
                 return Task.FromResult(call(database));
             }
         }
@@ -128,9 +132,14 @@ namespace Act.WebAPI.Repository
         /// <summary>A new token when the configured user and password match a user of the database.</summary>
         public Task<ApiResponse<string>> RefreshAuthenticationTokenAsync()
         {
-            return Call(db => db.Passwords.TryGetValue(Configuration.User ?? string.Empty, out var password) && password == Configuration.Password
-                ? Ok(Guid.NewGuid().ToString("N"))
-                : Answer<string>(HttpStatusCode.Unauthorized));
+            return Call(db =>
+            {
+                if (!db.Passwords.TryGetValue(Configuration.User ?? string.Empty, out var password) || password != Configuration.Password)
+                    return Answer<string>(HttpStatusCode.Unauthorized);
+                var token = Guid.NewGuid().ToString("N");
+                db.Tokens.Add(token);
+                return Ok(token);
+            }, signIn: true);
         }
 
         public Task<ApiResponse<History>> HistoryPostAsync(History history, CancellationToken token) => Call(db => Insert(db.Histories, history));

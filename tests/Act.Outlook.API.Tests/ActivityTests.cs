@@ -26,8 +26,8 @@ namespace Act.Outlook.API.Tests
 
         private IActivityService Activities => _api.Database.Activities;
 
-        /// <summary>An ActivityService of a database the server does not hold.</summary>
-        private static IActivityService Offline => new ActDatabase(new ActDatabaseConfiguration(ProductKey, 99)).Activities;
+        /// <summary>An ActivityService of the primary database that has not signed in, so the server refuses it.</summary>
+        private static IActivityService Offline => new ActDatabase(new ActDatabaseConfiguration(ProductKey, 1)).Activities;
 
         private History Stored(string id) => _api.Sales.Histories.Single(h => h.Id == id);
 
@@ -161,7 +161,7 @@ namespace Act.Outlook.API.Tests
         [Fact]
         public async Task AnExpiredCacheIsReloadedOrUsedWhenTheServerFails()
         {
-            var file = Path.Combine(PathProvider.RootFolder(), "Activities_cached.xml");
+            var file = Path.Combine(PathProvider.RootFolder(), "Sales_Activities_cached.xml");
             _api.Sales.ActivityTypes.Add(new ActivityType { Id = 3, Name = "To-do" });
             try
             {

@@ -45,7 +45,9 @@ namespace Act.Outlook.API.Tests
                 File.Delete(file);
 
             Sales = FillDatabase("Sales");
-            FillDatabase("Archive");
+            var archive = FillDatabase("Archive");
+            archive.HistoryTypes.Add(new HistoryType2 { Id = 110, Name = "Archived" });
+            archive.ActivityTypes.Add(new ActivityType { Id = 9, Name = "Review" });
             FillDatabase("Branch");
             FillDatabase("Login");
             WriteBook(1, "Sales", "secret");

@@ -92,6 +92,8 @@ namespace Act.Outlook.API.Tests
                 Assert.True(await service.ActivateDatabase("Archive"));
                 Assert.Equal("Archive", service.ActiveDatabase.Name);
                 Assert.True(service.ActiveDatabase.Connected);
+                Assert.Contains("ARCHIVED", service.ActiveDatabase.Activities.HistoryTypeCache.Keys);
+                Assert.Contains(service.ActiveDatabase.Activities.ActivityTypeCache, t => t.Name == "Review");
                 Assert.Equal("Sales", service.PrimaryDatabase.Name);
 
                 Assert.True(await service.ActivateDatabase("Unknown"));

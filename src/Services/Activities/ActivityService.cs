@@ -330,7 +330,7 @@ namespace Act.Outlook.API.Services.Activities
             bool success = false;
             try
             {
-                CachedFile<List<HistoryType2>> cached = _cacheService.Get<List<HistoryType2>>("History_Type");
+                CachedFile<List<HistoryType2>> cached = _cacheService.Get<List<HistoryType2>>($"{_aplClient.Configuration.ActDatabaseName}_History_Type");
                 // A file cache younger than the IsExpired(60) limit is used without contacting the
                 // server.
                 if (cached != null && cached.Exists && !cached.IsExpired(60))
@@ -365,7 +365,7 @@ namespace Act.Outlook.API.Services.Activities
                 List<HistoryType2> historyType2s = response.Result.ToList();
                 // The file cache is written before the in-memory dictionary is built, so a
                 // duplicate or null name only affects the dictionary.
-                _cacheService.Set<List<HistoryType2>>("History_Type", historyType2s);
+                _cacheService.Set<List<HistoryType2>>($"{_aplClient.Configuration.ActDatabaseName}_History_Type", historyType2s);
                 BuildHistoryCache(historyType2s);
 
                 success = true;
@@ -404,7 +404,7 @@ namespace Act.Outlook.API.Services.Activities
             _logSupport.BeginMethod(TypeName, nameof(BuildActivityTypeCache));
             try
             {
-                CachedFile<List<ActivityType>> cached = _cacheService.Get<List<ActivityType>>("Activities");
+                CachedFile<List<ActivityType>> cached = _cacheService.Get<List<ActivityType>>($"{_aplClient.Configuration.ActDatabaseName}_Activities");
                 if (cached != null && cached.Exists && !cached.IsExpired(60))
                 {
                     _logSupport.LogDebug($"Loaded Activity Types from File Cache");
@@ -431,7 +431,7 @@ namespace Act.Outlook.API.Services.Activities
                 }
 
                 ActivityTypeCache = response.Result.ToList();
-                _cacheService.Set<List<ActivityType>>("Activities", ActivityTypeCache);
+                _cacheService.Set<List<ActivityType>>($"{_aplClient.Configuration.ActDatabaseName}_Activities", ActivityTypeCache);
 
                 success = true;
             }
@@ -456,7 +456,7 @@ namespace Act.Outlook.API.Services.Activities
             _logSupport.BeginMethod(TypeName, nameof(BuildPriorityTypeCache));
             try
             {
-                CachedFile<List<PriorityType>> cached = _cacheService.Get<List<PriorityType>>("Priorities");
+                CachedFile<List<PriorityType>> cached = _cacheService.Get<List<PriorityType>>($"{_aplClient.Configuration.ActDatabaseName}_Priorities");
                 if (cached != null && cached.Exists && !cached.IsExpired(60))
                 {
                     _logSupport.LogDebug($"Loaded Priority Types from File Cache");
@@ -485,7 +485,7 @@ namespace Act.Outlook.API.Services.Activities
                 // Only active priorities are kept, ordered by Id, with a missing Id sorted as 0.
                 // The cache file stores this filtered list, so a cache hit returns the same shape.
                 PriorityTypeCache = response.Result.Where(p => p.IsActive == true).OrderBy(p => p.Id.GetValueOrDefault()).ToList();
-                _cacheService.Set<List<PriorityType>>("Priorities", PriorityTypeCache);
+                _cacheService.Set<List<PriorityType>>($"{_aplClient.Configuration.ActDatabaseName}_Priorities", PriorityTypeCache);
 
                 success = true;
             }
