@@ -78,7 +78,13 @@ namespace Microsoft.Office.Interop.Outlook
     {
         public string Name { get; set; }
         public string Address { get; set; }
-        public OlAddressEntryUserType AddressEntryUserType { get; set; }
+        private OlAddressEntryUserType? _addressEntryUserType;
+        /// <summary>Reading the type of an entry whose type was never set throws, as Outlook does for an entry it cannot resolve.</summary>
+        public OlAddressEntryUserType AddressEntryUserType
+        {
+            get => _addressEntryUserType ?? throw new System.Runtime.InteropServices.COMException("The address entry type cannot be read.");
+            set => _addressEntryUserType = value;
+        }
         public PropertyAccessor PropertyAccessor { get; set; } = new PropertyAccessor();
         /// <summary>The Exchange user behind an Exchange entry, null for others.</summary>
         public ExchangeUser ExchangeUser { get; set; }

@@ -159,7 +159,7 @@ namespace Act.Outlook.API.Tests
             Assert.Equal("pl1", status.PicklistId);
             Assert.True(status.MultiSelect);
             Assert.True(Assert.IsType<DateField>(EditableFieldFactory.GetEditableField(new Field { type = "Date" })).DateOnly);
-            Assert.False(((DateField)EditableFieldFactory.GetEditableField(new Field { type = "date" })).DateOnly);
+            Assert.True(((DateField)EditableFieldFactory.GetEditableField(new Field { type = "date" })).DateOnly);
             Assert.Null(EditableFieldFactory.GetEditableField(new Field { type = "blob" }));
             Assert.Null(EditableFieldFactory.GetEditableField(new Field()));
         }
@@ -177,6 +177,7 @@ namespace Act.Outlook.API.Tests
             Assert.False(entity.IsPropertyBound(null));
 
             tab.Fields.Add(new NumericField { BindProperty = "Duration", Caption = "Minutes" });
+            tab.Fields.Add(new NoteField { BindProperty = "Details", Caption = "Notes" });
             tab.Fields.Add(new PicklistField { BindProperty = "Priority", Caption = "Priority", PicklistId = "pl9", PicklistDescription = "Priorities" });
             var document = new XmlDocument();
             document.LoadXml(entity.GetSchemaDocument());

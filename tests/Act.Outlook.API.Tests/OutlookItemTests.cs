@@ -29,6 +29,7 @@ namespace Act.Outlook.API.Tests
         public void MailItemDataReadsFolderSenderRecipientsAndMessageFile()
         {
             var mail = Mail(false, "boss@corp.com", To("Ann@corp.com"), To("ben@corp.com", OlMailRecipientType.olCC), To("cy@corp.com", OlMailRecipientType.olBCC));
+            mail.ReceivedTime = new DateTime(2019, 5, 6, 7, 8, 9);
             var data = new MailItemData(_api.Outlook, mail);
 
             Assert.Equal(MailItemRootFolder.Inbox, data.MailItemRootFolder);
@@ -82,6 +83,9 @@ namespace Act.Outlook.API.Tests
             recipients.Items.Add(new Recipient { Type = (int)OlMailRecipientType.olTo, AddressEntry = exchangeUser });
             recipients.Items.Add(new Recipient { Type = (int)OlMailRecipientType.olCC, AddressEntry = Smtp("ivy@corp.com") });
             Assert.Equal(new[] { "ivy@corp.com" }, Addresses(OutlookSupportMethods.DeconstructRecipients(recipients, ServiceContainer.Logger, null, true)));
+            var untyped = new AddressEntry { ExchangeUser = new ExchangeUser { Name = "Joe", PrimarySmtpAddress = "joe@corp.com" } };
+            recipients.Items.Add(new Recipient { Type = (int)OlMailRecipientType.olTo, AddressEntry = untyped });
+            Assert.Equal(new[] { "hal@corp.com", "ivy@corp.com", "joe@corp.com" }, Addresses(OutlookSupportMethods.DeconstructRecipients(recipients, ServiceContainer.Logger)));
         }
 
         [Fact]

@@ -37,6 +37,7 @@ namespace Act.Outlook.API.Services.CustomField
 					return new NumericField();
 				case "timefield":
 					return new TimeField();
+				case "notefield":
 				case "memofield":
 					//Not going to create this type of field on the newer versions, so we should suppot it.
 					return new NoteField();
@@ -91,9 +92,8 @@ namespace Act.Outlook.API.Services.CustomField
 					return new UrlField();
 				case "date":
 				case "datetime":
-					// Only an exact "Date" sets DateOnly. "date" or "DATE" reach this case but
-					// leave it false.
-					return new DateField() { DateOnly = fieldType == "Date" };
+					// "Date" in any case sets DateOnly.
+					return new DateField() { DateOnly = string.Equals(fieldType, "Date", StringComparison.OrdinalIgnoreCase) };
 				case "picklistfield":
 					return new PicklistField();
 				case "email":

@@ -193,13 +193,12 @@ namespace Act.Outlook.API.Services.Integration
         }
 
         /// <summary>
-        /// Accepts only years after 2020 up to the current year; any other value, including
-        /// DateTime.MinValue, is replaced by the current time. For example, year 2020 gives
-        /// DateTime.Now, while a year from 2021 through the current year is returned unchanged.
+        /// Accepts any date up to the current year; DateTime.MinValue and a later year, such as
+        /// Outlook's empty date 4501-01-01, are replaced by the current time.
         /// </summary>
         public static DateTime GetDateValue(DateTime dateValue)
         {
-            if (dateValue.Year > 2020 && dateValue.Year <= DateTime.Now.Year)
+            if (dateValue > DateTime.MinValue && dateValue.Year <= DateTime.Now.Year)
             {
                 return dateValue;
             }

@@ -129,7 +129,7 @@ namespace Act.Outlook.API.Services.Integration
 
 
             // SMTP and Outlook-contact entries are returned even when Exchange users are excluded.
-            if (IsSmtpAddressEntry(addressEntry))
+            if (IsSmtpAddressEntry(entryType))
             {
                 log.LogDebug(string.Format("Found SMTP address {0}", addressEntry.Address));
                 yield return AddressEntryCache.Add(addressEntry.Address, addressEntry.Address, addressEntry.Name, log);
@@ -160,7 +160,7 @@ namespace Act.Outlook.API.Services.Integration
                     foreach (var addressEntryEmail in DeconstructAddressEntries(members, log, false))
                         yield return addressEntryEmail;
                 }
-                else if (IsExchangeUser(addressEntry))
+                else if (IsExchangeUser(entryType))
                 {
                     // Exchange users are reported under their primary SMTP address.
                     var exchangeUser = addressEntry.GetExchangeUser();
@@ -182,16 +182,16 @@ namespace Act.Outlook.API.Services.Integration
                    addressEntryUserType == OlAddressEntryUserType.olOutlookDistributionListAddressEntry;
         }
 
-        private static bool IsExchangeUser(AddressEntry addressEntry)
+        private static bool IsExchangeUser(OlAddressEntryUserType addressEntryUserType)
         {
-            return addressEntry.AddressEntryUserType == OlAddressEntryUserType.olExchangeUserAddressEntry ||
-                   addressEntry.AddressEntryUserType == OlAddressEntryUserType.olExchangeRemoteUserAddressEntry;
+            return addressEntryUserType == OlAddressEntryUserType.olExchangeUserAddressEntry ||
+                   addressEntryUserType == OlAddressEntryUserType.olExchangeRemoteUserAddressEntry;
         }
 
-        private static bool IsSmtpAddressEntry(AddressEntry addressEntry)
+        private static bool IsSmtpAddressEntry(OlAddressEntryUserType addressEntryUserType)
         {
-            return addressEntry.AddressEntryUserType == OlAddressEntryUserType.olOutlookContactAddressEntry ||
-                   addressEntry.AddressEntryUserType == OlAddressEntryUserType.olSmtpAddressEntry;
+            return addressEntryUserType == OlAddressEntryUserType.olOutlookContactAddressEntry ||
+                   addressEntryUserType == OlAddressEntryUserType.olSmtpAddressEntry;
         }
 
         public static void _ReleaseComObject(object o)
