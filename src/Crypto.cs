@@ -22,7 +22,7 @@ namespace Act.Outlook.API
         {
             object result = new ExpandoObject();
 
-            RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\ACT\APFWOutlookAddressBooks\1");
+            using RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\ACT\APFWOutlookAddressBooks\1");
             if (key == null)
                 return result;
 

@@ -103,13 +103,17 @@ namespace Act.Outlook.API.Services
         {
             var filename = GetFullPath(string.Format("{0}_cached.xml", cacheKey));
 
-            if (File.Exists(filename))
+            // The lock keeps the delete from racing Get's and Set's access to the same file.
+            lock (locker)
             {
-                File.Delete(filename);
-            }
+                if (File.Exists(filename))
+                {
+                    File.Delete(filename);
+                }
 
-            // The memory entry is dropped even when no file existed.
-            _memoryCache.TryRemove(cacheKey, out var obj);
+                // The memory entry is dropped even when no file existed.
+                _memoryCache.TryRemove(cacheKey, out var obj);
+            }
         }
 
         private string GetFullPath(string filename)

@@ -53,7 +53,7 @@ namespace Act.Outlook.API.Services
         /// </summary>
         private bool IsLightMode()
         {
-            RegistryKey explorerKey = Registry.CurrentUser.OpenSubKey(PersonalizeRegKey);
+            using RegistryKey explorerKey = Registry.CurrentUser.OpenSubKey(PersonalizeRegKey);
             if (explorerKey == null)
             {
                 return true;
@@ -101,7 +101,7 @@ namespace Act.Outlook.API.Services
         private void GetActiveTheme()
         {
             var version = GetOutlookVersion();
-            RegistryKey themeKey = Registry.CurrentUser.OpenSubKey(
+            using RegistryKey themeKey = Registry.CurrentUser.OpenSubKey(
                 string.Format(UIThemeRegKey, version));
 
             // A missing key or value keeps the current theme and raises nothing.

@@ -10,6 +10,6 @@ namespace Act.WebAPI
         void LogDebug(string message, [CallerFilePath] string filePath = "", [CallerMemberName] string methodName = "");
         void LogDebug(bool condition, string message, [CallerFilePath] string filePath = "", [CallerMemberName] string methodName = "");
         void BeginMethod([CallerFilePath] string filePath = "", [CallerMemberName] string methodName = "");
-        void EndMethod([CallerMemberName] string filePath = "", string methodName = "");
+        void EndMethod([CallerFilePath] string filePath = "", [CallerMemberName] string methodName = "");
     }
 }

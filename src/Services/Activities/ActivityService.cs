@@ -143,7 +143,7 @@ namespace Act.Outlook.API.Services.Activities
                         // still returned.
                         using (FileStream fs = new FileStream(mailItemData.MSGFileName, FileMode.Open, FileAccess.Read))
                         {
-                            FileParameter fileParameter = new FileParameter(fs, mailItemData.MSGFileName, "application/x-www-form-urlencoded");
+                            FileParameter fileParameter = new FileParameter(fs, mailItemData.MSGFileName, "application/vnd.ms-outlook");
 
                             ApiResponse<Attachment> fileResponse = await _attachmentsClient.HistoryPostAsync(historyId, fileParameter, CancellationToken.None).ConfigureAwait(false);
                         }

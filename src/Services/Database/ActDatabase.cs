@@ -156,7 +156,7 @@ namespace Act.Outlook.API.Services.Database
 			// We should load everything that Connect() does here so that the 
 			// connection works from the very beginning. (That way we don't go from 
 			// offline to online without retaining the cache.
-			Users.LoadUserInfos(Configuration.KeyId).ConfigureAwait(false);
+			await Users.LoadUserInfos(Configuration.KeyId).ConfigureAwait(false);
 
 			await Preferences.LoadPreferences().ConfigureAwait(false);
 

@@ -53,14 +53,14 @@ namespace Act.Outlook.API.Services.Groups
             try
             {
                 // The cancellation token is fixed to None, so callers cannot cancel this request.
-                return (await _groups.ContactsGetAsync(groupId, page, pageSize, CancellationToken.None)).Result.ToList();
+                var contacts = (await _groups.ContactsGetAsync(groupId, page, pageSize, CancellationToken.None)).Result.ToList();
+                _logSupport.EndMethod(TypeName, "ContactsGetAsync");
+                return contacts;
             }
             catch (Exception ex)
             {
                 _logSupport.LogError(ex);
             }
-            // Only reached when the call fails. A successful call returns from inside the try, so
-            // EndMethod is never logged for it.
             _logSupport.EndMethod(TypeName, "ContactsGetAsync");
             // Failures return an empty list, so callers cannot tell them apart from a group with
             // no contacts.

@@ -79,11 +79,7 @@ namespace Act.Outlook.API.Services.Logging
             _log.WriteDebug(LogSource, $">>{typeName}");
         }
 
-        /// <summary>
-        /// Unlike BeginMethod, the member name lands in filePath, so GetTypeName yields "Name."
-        /// rather than "File.Name".
-        /// </summary>
-        public void EndMethod([CallerMemberName] string filePath = "", string methodName = "")
+        public void EndMethod([CallerFilePath] string filePath = "", [CallerMemberName] string methodName = "")
         {
             var typeName = GetTypeName(filePath, methodName);
             _log.WriteDebug(LogSource, $"<<{typeName}");

@@ -109,10 +109,14 @@ namespace Act.Outlook.API.Services.Logging
                     $"IsThreadPoolThread: {currThread.IsThreadPoolThread}, IsBackground: {currThread.IsBackground}, ApartmentState: {currThread.GetApartmentState()}";
             }
 
-            logStream.WriteLine(formattedText);
-            // Flushing after each line keeps the log complete if the process ends without
-            // disposing the writer.
-            logStream.Flush();
+            // The lock keeps lines written from several threads whole.
+            lock (logStream)
+            {
+                logStream.WriteLine(formattedText);
+                // Flushing after each line keeps the log complete if the process ends without
+                // disposing the writer.
+                logStream.Flush();
+            }
         }
     }
 }

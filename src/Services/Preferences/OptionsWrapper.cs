@@ -56,10 +56,9 @@ namespace Act.Outlook.API.Services.Preferences
         public string ExcludeOutlookSearchPrefKey => $"{CurrentUserId}_EMAIL/ACTEMAIL/EXCLUDEEXCHANGEGROUPSEARCH";
 
         /// <summary>
-        /// Static, so the first parsed setup date is shared by every instance and never re-read for
-        /// the rest of the process.
+        /// Kept per instance, so each wrapper reads the setup date of its own database and user.
         /// </summary>
-        private static DateTime _prefsInitialDate = DateTime.MaxValue;
+        private DateTime _prefsInitialDate = DateTime.MaxValue;
 
         public bool ExcludeExchangeGroupSearch => AsBool(ExcludeOutlookSearchPrefKey);
 
@@ -139,8 +138,8 @@ namespace Act.Outlook.API.Services.Preferences
                 // only because the single caller passes that key.
                 if (_prefsInitialDate == DateTime.MaxValue && preferences.Preferences.ContainsKey(InitialOutlookSetupKey))
                 {
-                    // A failed TryParse sets the static field to DateTime.MinValue. That is no
-                    // longer MaxValue, so no later call retries the parse.
+                    // A failed TryParse sets the field to DateTime.MinValue. That is no longer
+                    // MaxValue, so this wrapper does not retry the parse.
                     DateTime.TryParse(preferences.Preferences[optionKey].Value.ToString(), out _prefsInitialDate);
                 }
             }

@@ -27,7 +27,7 @@ namespace Act.Outlook.API.Services.Users
                                                   Country = "USD",
                                                   Symbol = "$",
                                                   DecimalDigits = 2,
-                                                  DecimalSeparator = ",",
+                                                  DecimalSeparator = ".",
                                                   PercentSymbol = "%"
                                               };
         #endregion
