@@ -43,6 +43,12 @@ namespace Act.Outlook.API.Services.Activities
         }
 
         /// <summary>
+        /// The file cache key of a lookup list, prefixed with the database's name so that each
+        /// database keeps its own list.
+        /// </summary>
+        private string CacheKey(string name) => $"{_aplClient.Configuration.ActDatabaseName}_{name}";
+
+        /// <summary>
         /// Posts one history for the given contacts and returns its id. The result is an empty
         /// string when nothing is posted, and null when an error is thrown, which is logged and not
         /// rethrown.
@@ -330,7 +336,7 @@ namespace Act.Outlook.API.Services.Activities
             bool success = false;
             try
             {
-                CachedFile<List<HistoryType2>> cached = _cacheService.Get<List<HistoryType2>>($"{_aplClient.Configuration.ActDatabaseName}_History_Type");
+                CachedFile<List<HistoryType2>> cached = _cacheService.Get<List<HistoryType2>>(CacheKey("History_Type"));
                 // A file cache younger than the IsExpired(60) limit is used without contacting the
                 // server.
                 if (cached != null && cached.Exists && !cached.IsExpired(60))
@@ -365,7 +371,7 @@ namespace Act.Outlook.API.Services.Activities
                 List<HistoryType2> historyType2s = response.Result.ToList();
                 // The file cache is written before the in-memory dictionary is built, so a
                 // duplicate or null name only affects the dictionary.
-                _cacheService.Set<List<HistoryType2>>($"{_aplClient.Configuration.ActDatabaseName}_History_Type", historyType2s);
+                _cacheService.Set<List<HistoryType2>>(CacheKey("History_Type"), historyType2s);
                 BuildHistoryCache(historyType2s);
 
                 success = true;
@@ -404,7 +410,7 @@ namespace Act.Outlook.API.Services.Activities
             _logSupport.BeginMethod(TypeName, nameof(BuildActivityTypeCache));
             try
             {
-                CachedFile<List<ActivityType>> cached = _cacheService.Get<List<ActivityType>>($"{_aplClient.Configuration.ActDatabaseName}_Activities");
+                CachedFile<List<ActivityType>> cached = _cacheService.Get<List<ActivityType>>(CacheKey("Activities"));
                 if (cached != null && cached.Exists && !cached.IsExpired(60))
                 {
                     _logSupport.LogDebug($"Loaded Activity Types from File Cache");
@@ -431,7 +437,7 @@ namespace Act.Outlook.API.Services.Activities
                 }
 
                 ActivityTypeCache = response.Result.ToList();
-                _cacheService.Set<List<ActivityType>>($"{_aplClient.Configuration.ActDatabaseName}_Activities", ActivityTypeCache);
+                _cacheService.Set<List<ActivityType>>(CacheKey("Activities"), ActivityTypeCache);
 
                 success = true;
             }
@@ -456,7 +462,7 @@ namespace Act.Outlook.API.Services.Activities
             _logSupport.BeginMethod(TypeName, nameof(BuildPriorityTypeCache));
             try
             {
-                CachedFile<List<PriorityType>> cached = _cacheService.Get<List<PriorityType>>($"{_aplClient.Configuration.ActDatabaseName}_Priorities");
+                CachedFile<List<PriorityType>> cached = _cacheService.Get<List<PriorityType>>(CacheKey("Priorities"));
                 if (cached != null && cached.Exists && !cached.IsExpired(60))
                 {
                     _logSupport.LogDebug($"Loaded Priority Types from File Cache");
@@ -485,7 +491,7 @@ namespace Act.Outlook.API.Services.Activities
                 // Only active priorities are kept, ordered by Id, with a missing Id sorted as 0.
                 // The cache file stores this filtered list, so a cache hit returns the same shape.
                 PriorityTypeCache = response.Result.Where(p => p.IsActive == true).OrderBy(p => p.Id.GetValueOrDefault()).ToList();
-                _cacheService.Set<List<PriorityType>>($"{_aplClient.Configuration.ActDatabaseName}_Priorities", PriorityTypeCache);
+                _cacheService.Set<List<PriorityType>>(CacheKey("Priorities"), PriorityTypeCache);
 
                 success = true;
             }
