@@ -153,12 +153,21 @@ namespace Act.Outlook.API.Services.Preferences
 
         private async Task UpdatePreference(Preference preference, SystemPreference chgPreference, ChangeSummary changeSummary)
         {
-            // The in-memory object is changed before the PUT. A failed PUT puts the previous value
-            // back.
+            // The in-memory object is changed before the PUT. A failed or thrown PUT puts the previous
+            // value back.
             var previousValue = preference.Value;
             preference.Value = chgPreference.Value;
             _logSupport.LogDebug($@"{nameof(UpdatePreference)}({preference.Name} [{preference.Value}])");
-            var result = await _apiClient.PreferencesPutAsync(preference.Id, preference).ConfigureAwait(false);
+            ApiResponse<Preference> result;
+            try
+            {
+                result = await _apiClient.PreferencesPutAsync(preference.Id, preference).ConfigureAwait(false);
+            }
+            catch
+            {
+                preference.Value = previousValue;
+                throw;
+            }
             if (result.StatusCode == HttpStatusCode.OK)
             {
                 _logSupport.LogDebug($@"preferencesResponse.StatusCode {result.StatusCode} - Id {result.Result.Id}");
