@@ -26,7 +26,7 @@ namespace Act.Outlook.API.Services.Activities
         public List<PriorityType> PriorityTypeCache { get; private set; } = new List<PriorityType>();
 
         private ILogSupport _logSupport;
-        private IApiClient _aplClient;
+        private IApiClient _apiClient;
         private IAttachmentsClient _attachmentsClient;
         private IPreferenceService _preferenceService;
         private IContactService _contactService;
@@ -36,7 +36,7 @@ namespace Act.Outlook.API.Services.Activities
         {
             _cacheService = cacheService;
             _logSupport = logSupport;
-            _aplClient = client;
+            _apiClient = client;
             _attachmentsClient = attachments;
             _preferenceService = preferenceService;
             _contactService = contacts;
@@ -46,7 +46,7 @@ namespace Act.Outlook.API.Services.Activities
         /// The file cache key of a lookup list, prefixed with the database's name so that each
         /// database keeps its own list.
         /// </summary>
-        private string CacheKey(string name) => $"{_aplClient.Configuration.ActDatabaseName}_{name}";
+        private string CacheKey(string name) => $"{_apiClient.Configuration.ActDatabaseName}_{name}";
 
         /// <summary>
         /// Posts one history for the given contacts and returns its id. The result is an empty
@@ -124,7 +124,7 @@ namespace Act.Outlook.API.Services.Activities
                 }
 
                 _logSupport.LogDebug($"HistoryPostAsync(history)");
-                ApiResponse<History> historyResponse = await _aplClient.HistoryPostAsync(history, CancellationToken.None).ConfigureAwait(false);
+                ApiResponse<History> historyResponse = await _apiClient.HistoryPostAsync(history, CancellationToken.None).ConfigureAwait(false);
                 // A null Result throws here, before historyId is set, so the method returns null
                 // even though the server may have created the history.
                 _logSupport.LogDebug($"historyResponse.StatusCode {historyResponse.StatusCode} - Id {historyResponse.Result.Id}");
@@ -151,7 +151,7 @@ namespace Act.Outlook.API.Services.Activities
                         {
                             FileParameter fileParameter = new FileParameter(fs, mailItemData.MSGFileName, "application/vnd.ms-outlook");
 
-                            ApiResponse<Attachment> fileResponse = await _attachmentsClient.HistoryPostAsync(historyId, fileParameter, CancellationToken.None).ConfigureAwait(false);
+                            await _attachmentsClient.HistoryPostAsync(historyId, fileParameter, CancellationToken.None).ConfigureAwait(false);
                         }
                     }
                     else
@@ -183,8 +183,7 @@ namespace Act.Outlook.API.Services.Activities
         public async Task<string> AddHistory(EmailOrigination emailOriginator, IEnumerable<Contact> contacts, MailItemData mailItemData, HistoryEmailRecordingOption historyEmailRecordingOption, bool allowEmailAttachments, bool isPrivate, bool isAutoAttach)
         {
             List<EmbeddedContact> embeddedContacts = contacts.Select(ab => { return new EmbeddedContact { Id = ab.Id, DisplayName = ab.FullName }; }).ToList();
-            string historyId = await AddContactHistory(emailOriginator, embeddedContacts, mailItemData, historyEmailRecordingOption, allowEmailAttachments, isPrivate, isAutoAttach);
-            return historyId;
+            return await AddContactHistory(emailOriginator, embeddedContacts, mailItemData, historyEmailRecordingOption, allowEmailAttachments, isPrivate, isAutoAttach);
         }
 
         /// <summary>
@@ -198,7 +197,7 @@ namespace Act.Outlook.API.Services.Activities
             history.Contacts = new List<EmbeddedContact> { embeddedContact };
             try
             {
-                ApiResponse<History> historyResponse = await _aplClient.HistoryPostAsync(history, CancellationToken.None).ConfigureAwait(false);
+                ApiResponse<History> historyResponse = await _apiClient.HistoryPostAsync(history, CancellationToken.None).ConfigureAwait(false);
                 historyId = historyResponse.Result.Id;
             }
             catch (Exception ex)
@@ -221,10 +220,10 @@ namespace Act.Outlook.API.Services.Activities
             {
                 _logSupport.LogDebug($"{activityOccurrence.ActivityTypeName} {activityOccurrence.Location} {activityOccurrence.Subject} {activityOccurrence.StartTime} {activityOccurrence.EndTime}");
 
-                _logSupport.LogDebug($"ContactPostAsync(contact)");
-                ApiResponse<ActivityOccurrence> contactResponse = await _aplClient.ActivitiesPostAsync(activityOccurrence, CancellationToken.None).ConfigureAwait(false);
-                _logSupport.LogDebug($"contactResponse.StatusCode {contactResponse.StatusCode} - Id {contactResponse.Result.Id}");
-                activityOccurrenceId = contactResponse.Result.Id;
+                _logSupport.LogDebug($"ActivitiesPostAsync(activityOccurrence)");
+                ApiResponse<ActivityOccurrence> activityResponse = await _apiClient.ActivitiesPostAsync(activityOccurrence, CancellationToken.None).ConfigureAwait(false);
+                _logSupport.LogDebug($"activityResponse.StatusCode {activityResponse.StatusCode} - Id {activityResponse.Result.Id}");
+                activityOccurrenceId = activityResponse.Result.Id;
             }
             catch (Exception ex)
             {
@@ -249,10 +248,10 @@ namespace Act.Outlook.API.Services.Activities
             {
                 _logSupport.LogDebug($"{activityOccurrence.ActivityTypeName} {activityOccurrence.Location} {activityOccurrence.Subject} {activityOccurrence.StartTime} {activityOccurrence.EndTime}");
 
-                _logSupport.LogDebug($"ContactPostAsync(contact)");
-                ApiResponse<ActivityOccurrence> contactResponse = await _aplClient.ActivitiesPutAsync(activityOccurrence.Id, activityOccurrence, CancellationToken.None).ConfigureAwait(false);
-                _logSupport.LogDebug($"contactResponse.StatusCode {contactResponse.StatusCode} - Id {contactResponse.Result.Id}");
-                activityOccurrenceId = contactResponse.Result.Id;
+                _logSupport.LogDebug($"ActivitiesPutAsync(activityOccurrence)");
+                ApiResponse<ActivityOccurrence> activityResponse = await _apiClient.ActivitiesPutAsync(activityOccurrence.Id, activityOccurrence, CancellationToken.None).ConfigureAwait(false);
+                _logSupport.LogDebug($"activityResponse.StatusCode {activityResponse.StatusCode} - Id {activityResponse.Result.Id}");
+                activityOccurrenceId = activityResponse.Result.Id;
             }
             catch (Exception ex)
             {
@@ -279,7 +278,7 @@ namespace Act.Outlook.API.Services.Activities
             ApiResponse<object> response = null;
             try
             {
-                response = await _aplClient.ActivitiesDeleteAsync(id, CancellationToken.None);
+                response = await _apiClient.ActivitiesDeleteAsync(id, CancellationToken.None);
                 if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.NoContent || response.StatusCode == HttpStatusCode.NotFound)
                 {
                     return true;
@@ -306,7 +305,7 @@ namespace Act.Outlook.API.Services.Activities
         {
             try
             {
-                ApiResponse<ActivityOccurrence[]> response = _aplClient.ActivityGetByGlobalIdAsync(globalId, CancellationToken.None).Result;
+                ApiResponse<ActivityOccurrence[]> response = _apiClient.ActivityGetByGlobalIdAsync(globalId, CancellationToken.None).Result;
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     return response.Result[0];
@@ -348,7 +347,7 @@ namespace Act.Outlook.API.Services.Activities
 
                 _logSupport.LogDebug($"Loading History Types from API");
 
-                ApiResponse<ICollection<HistoryType2>> response = await _aplClient.HistoryTypesGetAsync(CancellationToken.None).ConfigureAwait(false);
+                ApiResponse<ICollection<HistoryType2>> response = await _apiClient.HistoryTypesGetAsync(CancellationToken.None).ConfigureAwait(false);
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
                     _logSupport.LogDebug($"HistoryTypesGetAsync failed with {response.StatusCode}");
@@ -419,7 +418,7 @@ namespace Act.Outlook.API.Services.Activities
                 }
 
                 _logSupport.LogDebug($"Loading Activity Types from API");
-                ApiResponse<ICollection<ActivityType>> response = await _aplClient.ActivityTypesGetAsync(CancellationToken.None).ConfigureAwait(false);
+                ApiResponse<ICollection<ActivityType>> response = await _apiClient.ActivityTypesGetAsync(CancellationToken.None).ConfigureAwait(false);
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
                     _logSupport.LogDebug($"ActivityTypesGetAsync failed with {response.StatusCode}");
@@ -471,7 +470,7 @@ namespace Act.Outlook.API.Services.Activities
                 }
 
                 _logSupport.LogDebug($"Loading Priority Types from API");
-                ApiResponse<ICollection<PriorityType>> response = await _aplClient.ActivityPrioritiesGetAsync(CancellationToken.None).ConfigureAwait(false);
+                ApiResponse<ICollection<PriorityType>> response = await _apiClient.ActivityPrioritiesGetAsync(CancellationToken.None).ConfigureAwait(false);
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
                     _logSupport.LogDebug($"ActivityPrioritiesGetAsync failed with {response.StatusCode}");
