@@ -12,7 +12,7 @@ namespace Act.Outlook.API.Services.Integration
     public static class Extensions
     {
         // http://stackoverflow.com/questions/15044601/outlook-sender-email-address-always-return-uppercase?lq=1
-        private const string SmtpPropperty = "http://schemas.microsoft.com/mapi/proptag/0x39FE001E";
+        private const string SmtpProperty = "http://schemas.microsoft.com/mapi/proptag/0x39FE001E";
 
         /// <summary>
         /// Returns an empty string for a null sender and for Exchange users that are not resolved;
@@ -59,7 +59,7 @@ namespace Act.Outlook.API.Services.Integration
                 {
                     // GetProperty throws when the property is absent, so the failure is swallowed
                     // and the Address fallback takes over.
-                    senderEmailAddress = sender.PropertyAccessor.GetProperty(SmtpPropperty) as string;
+                    senderEmailAddress = sender.PropertyAccessor.GetProperty(SmtpProperty) as string;
                 }
                 catch
                 {

@@ -62,15 +62,13 @@ namespace Act.Outlook.API.Services.Integration
             this.EntryID = c.EntryID;
         }
 
-        private bool _sameEmailAccountLambda(EmailAccount a) => a.StoreId == this.StoreId;
-
         public MailItemData(IOutlookApplication application, MailItem m)
         {
             this.All = new();
             // A unique temp path such as "%TEMP%\<guid>.msg", new for each instance, so two
             // snapshots of the same message never share a file.
             this.MSGFileName = Path.ChangeExtension(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), "msg");
-            var _prefs = new OptionsWrapper(ServiceContainer.Current.Get<IActDatabaseService>().PrimaryDatabase);
+            var prefs = new OptionsWrapper(ServiceContainer.Current.Get<IActDatabaseService>().PrimaryDatabase);
             var parentFolder = (Folder)m.Parent;
             // StoreId must be set before the account lookup below, which matches on it.
             this.StoreId = parentFolder.StoreID;
@@ -99,10 +97,10 @@ namespace Act.Outlook.API.Services.Integration
                     // written back after SaveAs.
                     accessor.SetProperty(PR_MESSAGE_FLAGS, flags - 8); //set to resent bit else saving as msg file fails
                     
-                    var flags2 = (int) accessor.GetProperty(PR_MESSAGE_FLAGS);
+                    var newFlags = (int) accessor.GetProperty(PR_MESSAGE_FLAGS);
 
 
-                    _log.LogDebug($"MailItemData flags after = {flags2}");
+                    _log.LogDebug($"MailItemData flags after = {newFlags}");
                     
                     m.SaveAs(this.MSGFileName); //save as message file, this is just for storage
                    
@@ -123,10 +121,10 @@ namespace Act.Outlook.API.Services.Integration
             this.EntryID = m.EntryID;
 
 
-            string _parentEntryID = ((Folder)m.Parent).EntryID;
+            string parentEntryID = parentFolder.EntryID;
 
-            _log.LogDebug("_parentEntryID ID" + _parentEntryID);
-            _log.LogDebug("m.parent Name" + ((Folder)m.Parent).Name);
+            _log.LogDebug("parentEntryID ID" + parentEntryID);
+            _log.LogDebug("m.parent Name" + parentFolder.Name);
 
             _log.LogDebug($"Root Folder - {this.MailItemRootFolder}");
             
@@ -141,12 +139,12 @@ namespace Act.Outlook.API.Services.Integration
             {
                 // Membership is tested by the parent folder's EntryID against the account's
                 // folder-tree id lists.
-                if (emailAccount.SentFolderTreeIds.Contains(_parentEntryID))
+                if (emailAccount.SentFolderTreeIds.Contains(parentEntryID))
                 {
                     this.MailItemRootFolder = MailItemRootFolder.Sent;
                     this.SentOn = GetDateValue(m.SentOn);
                 }
-                else if (emailAccount.InboxFolderTreeIds.Contains(_parentEntryID))
+                else if (emailAccount.InboxFolderTreeIds.Contains(parentEntryID))
                 {
                     this.MailItemRootFolder = MailItemRootFolder.Inbox;
                 }
@@ -173,14 +171,14 @@ namespace Act.Outlook.API.Services.Integration
             _log.LogDebug("Before desconstruct");
 
             // Use $Preferences.ExcludeExchangeGroupSearch to flag defnition of ExceptionUsers - if true - "exclude exception users" is set with no exchange user processing
-            var excludeExUr = _prefs.ExcludeExchangeGroupSearch;
+            var excludeExchangeUsers = prefs.ExcludeExchangeGroupSearch;
 
 
             // Each call walks m.Recipients again and keeps one type; ToList forces the lazy
             // sequence now rather than on later reads.
-            this.To = OutlookSupportMethods.DeconstructRecipients(m.Recipients, _log, MailItemData.Totype, excludeExUr).ToList();
-            this.CC = OutlookSupportMethods.DeconstructRecipients(m.Recipients, _log, MailItemData.Cctype, excludeExUr).ToList();
-            this.BCC = OutlookSupportMethods.DeconstructRecipients(m.Recipients, _log, MailItemData.Bcctype, excludeExUr).ToList();
+            this.To = OutlookSupportMethods.DeconstructRecipients(m.Recipients, _log, MailItemData.Totype, excludeExchangeUsers).ToList();
+            this.CC = OutlookSupportMethods.DeconstructRecipients(m.Recipients, _log, MailItemData.Cctype, excludeExchangeUsers).ToList();
+            this.BCC = OutlookSupportMethods.DeconstructRecipients(m.Recipients, _log, MailItemData.Bcctype, excludeExchangeUsers).ToList();
 
             // All is To, then CC, then BCC; an address present in several lists appears several
             // times.
@@ -217,7 +215,7 @@ namespace Act.Outlook.API.Services.Integration
             }
             catch (System.Exception exc)
             {
-                _log.LogDebug("MailItemData.RemoveAllImageNotes error: " + exc.Message.ToString());
+                _log.LogDebug("MailItemData.RemoveAllImageNodes error: " + exc.Message);
             }
             return html;
         }

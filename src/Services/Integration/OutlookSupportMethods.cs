@@ -66,7 +66,7 @@ namespace Act.Outlook.API.Services.Integration
             }
             catch (System.Exception exc)
             {
-                log.LogDebug("GetSenderEmail Fail:" + exc.Message.ToString() + exc.StackTrace);
+                log.LogDebug("GetSenderEmail Fail:" + exc.Message + exc.StackTrace);
                 returnValue = new RecipientInfo();
             }
 
@@ -94,12 +94,12 @@ namespace Act.Outlook.API.Services.Integration
         /// gets its own limit.
         /// </summary>
         public static IEnumerable<RecipientInfo> DeconstructAddressEntries(AddressEntries addressEntries,
-            ILogSupport Log, bool excludeExchangeUsers, int processCount = 100)
+            ILogSupport log, bool excludeExchangeUsers, int processCount = 100)
         {
             var currentCount = 0;
             foreach (AddressEntry entry in addressEntries)
             {
-                foreach (var addressEntryEmail in DeconstructAddressEntry(entry, Log, excludeExchangeUsers,
+                foreach (var addressEntryEmail in DeconstructAddressEntry(entry, log, excludeExchangeUsers,
                              processCount)) yield return addressEntryEmail;
 
                 if (++currentCount >= processCount) break;
@@ -124,7 +124,7 @@ namespace Act.Outlook.API.Services.Integration
             {
                 // When the type cannot be read, the entry is treated as an Exchange user.
                 entryType = OlAddressEntryUserType.olExchangeUserAddressEntry;
-                log.LogDebug("DeconstructAddressEntry: error" + exc.Message.ToString() + exc.StackTrace);
+                log.LogDebug("DeconstructAddressEntry: error" + exc.Message + exc.StackTrace);
             }
 
 
