@@ -53,8 +53,7 @@ namespace Act.Outlook.API {
             var dbs = ServiceContainer.Current.Get<IActDatabaseService>();
             dbs.Scheduler = scheduler;
             dbs.Dispatcher = dispatcher;
-            var result = await dbs.ActivateDatabase(dbs.PrimaryDatabase.Name);
-            return result;
+            return await dbs.ActivateDatabase(dbs.PrimaryDatabase.Name);
         }
 
         #endregion

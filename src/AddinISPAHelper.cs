@@ -221,11 +221,11 @@ namespace Act.Outlook.API {
         /// The Windows and Web products read InstallPath from different keys under HKLM\SOFTWARE.
         /// </summary>
         public static string GetActInstallPath(ServiceProviderType serviceProviderType, bool is64bit) {
-            var flo = serviceProviderType == ServiceProviderType.Windows ? @"Act\Install": @"ACT Premium for Web Outlook Integration";
+            var subKey = serviceProviderType == ServiceProviderType.Windows ? @"Act\Install": @"ACT Premium for Web Outlook Integration";
             if(!is64bit)
-                return Utilities.HKLMSOFTWARE_KeyValue(flo, "InstallPath");
+                return Utilities.HKLMSOFTWARE_KeyValue(subKey, "InstallPath");
 
-            return Utilities.HKLMSOFTWARE_KeyValue64(flo, "InstallPath");
+            return Utilities.HKLMSOFTWARE_KeyValue64(subKey, "InstallPath");
         }
     }
 }

@@ -27,13 +27,13 @@ namespace Act.Outlook.API
                 return result;
 
             // A value that is missing comes back as an empty string instead of null.
-            string user = key.GetValue("user") is object regValue? regValue.ToString(): string.Empty;
-            string password = key.GetValue("password") is object regValue2? regValue2.ToString(): string.Empty;
+            string user = key.GetValue("user") is object userValue? userValue.ToString(): string.Empty;
+            string password = key.GetValue("password") is object passwordValue? passwordValue.ToString(): string.Empty;
             // Decrypt is called even on an empty stored password.
             password = Decrypt(password);
-            string host = key.GetValue("host") is object regValue3? regValue3.ToString(): string.Empty;
-            string database = key.GetValue("database") is object regValue4? regValue4.ToString(): string.Empty;
-            string webApiUrl = key.GetValue("WebAPIURL") is object regValue5? regValue5.ToString(): string.Empty;
+            string host = key.GetValue("host") is object hostValue? hostValue.ToString(): string.Empty;
+            string database = key.GetValue("database") is object databaseValue? databaseValue.ToString(): string.Empty;
+            string webApiUrl = key.GetValue("WebAPIURL") is object webApiUrlValue? webApiUrlValue.ToString(): string.Empty;
 
             (result as dynamic).User = user;
             (result as dynamic).Password = password;

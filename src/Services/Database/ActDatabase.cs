@@ -31,7 +31,7 @@ namespace Act.Outlook.API.Services.Database
 		
 		#endregion
 
-		#region Viriabless
+		#region Variables
 
 		public bool Connected { get; set; }
 
@@ -45,7 +45,7 @@ namespace Act.Outlook.API.Services.Database
 
 			var svcLogger = ServiceContainer.Current.Get<ILogSupport>();
 			var cache = ServiceContainer.Current.Get<ICacheService>();
-			CancellationToken = new CancellationToken(false); ;
+			CancellationToken = new CancellationToken(false);
 			Api = new ApiClient(configuration, svcLogger);
 
 			var companyClient = new CompaniesClient(configuration, svcLogger);
@@ -216,8 +216,8 @@ namespace Act.Outlook.API.Services.Database
 			if (!Api.Connected)
 				return false;
 				
-			bool success = await Contacts.RefreshServerCache(CancellationToken);
-			await EnsureContactfields();
+			await Contacts.RefreshServerCache(CancellationToken);
+			await EnsureContactFields();
 			return true;
 		}
 
@@ -231,7 +231,7 @@ namespace Act.Outlook.API.Services.Database
 			if (!Api.Connected)
 				return null;
 
-			await EnsureContactfields();
+			await EnsureContactFields();
 			var field = _contactFields?.FirstOrDefault(f => string.Compare(f.name, fieldName, StringComparison.OrdinalIgnoreCase) == 0);
 			return field;
 
@@ -242,7 +242,7 @@ namespace Act.Outlook.API.Services.Database
 			if (!Api.Connected)
 				return null;
 
-			await EnsureContactfields();
+			await EnsureContactFields();
 			return _contactFields;
 		}
 
@@ -251,7 +251,7 @@ namespace Act.Outlook.API.Services.Database
 		/// again on the next call. CancellationToken.None is used here instead of the instance
 		/// token.
 		/// </summary>
-		private async Task EnsureContactfields()
+		private async Task EnsureContactFields()
 		{
 			if (!Api.Connected)
 				return;

@@ -26,14 +26,14 @@ namespace Act.Outlook.API.Services.Logging
         {
             // When logging is off the constructor returns here, leaving logStream null, so
             // WriteDebug must keep checking _logging before touching the stream.
-            _logging = GetBoolsetting("DebugLog");
+            _logging = GetBoolSetting("DebugLog");
             if (!_logging)
             {
                 return;
             }
 
-            _includeThreadDetails = GetBoolsetting("DebugIncludeThreads");
-            LogEmailBodies = GetBoolsetting("LogEmailBodies");
+            _includeThreadDetails = GetBoolSetting("DebugIncludeThreads");
+            LogEmailBodies = GetBoolSetting("LogEmailBodies");
 
             string logFolder;
             if (HasSetting("LogPath"))
@@ -76,7 +76,7 @@ namespace Act.Outlook.API.Services.Logging
         /// Any value starting with Y or T in any case counts as true ("yes", "True", "t");
         /// everything else, including an empty value, is false.
         /// </summary>
-        private bool GetBoolsetting(string settingKey, bool defaultValue = false)
+        private bool GetBoolSetting(string settingKey, bool defaultValue = false)
         {
             if (!HasSetting(settingKey))
             {
