@@ -28,10 +28,10 @@ namespace Act.Outlook.API.Services.CustomField
 			{
 				BindProperty = possibleNode.InnerText;
 			}
-			var options = node.Attributes.GetNamedItem("caption");
-			if (options != null)
+			var captionNode = node.Attributes.GetNamedItem("caption");
+			if (captionNode != null)
 			{
-				Caption = options.InnerText;
+				Caption = captionNode.InnerText;
 			}
 		}
 

@@ -78,7 +78,7 @@ namespace Act.Outlook.API.Services.Preferences
 
         public bool ReceivedHistoryIsPrivate => AsBool(HistoryRecievedPrivateKey);
 
-        public DateTime InitialPrefSetupdate => AsHistoryPrefsInitalDate(InitialOutlookSetupKey);
+        public DateTime InitialPrefSetupdate => AsHistoryPrefsInitialDate(InitialOutlookSetupKey);
 
         public HistoryEmailRecordingOption HistoryType => AsHistoryEmailRecordingOption(HistoryAttachOptionKey);
 
@@ -127,10 +127,10 @@ namespace Act.Outlook.API.Services.Preferences
         /// Parses the setup date once and caches it. While the key is absent, or the value fails to
         /// parse, it stays or resets to DateTime.MaxValue.
         /// </summary>
-        private DateTime AsHistoryPrefsInitalDate(string optionKey)
+        private DateTime AsHistoryPrefsInitialDate(string optionKey)
         {
             var preferences = _database.Preferences;
-            Log.LogDebug($"{nameof(AsHistoryPrefsInitalDate)} * {optionKey}");
+            Log.LogDebug($"{nameof(AsHistoryPrefsInitialDate)} * {optionKey}");
 
             try
             {
@@ -145,7 +145,7 @@ namespace Act.Outlook.API.Services.Preferences
             }
             catch (Exception e)
             {
-                Log.LogDebug($"{nameof(AsHistoryPrefsInitalDate)} * failed {e.Message}");
+                Log.LogDebug($"{nameof(AsHistoryPrefsInitialDate)} * failed {e.Message}");
             }
 
             return _prefsInitialDate;
@@ -242,23 +242,23 @@ namespace Act.Outlook.API.Services.Preferences
         {
             Log.LogDebug($"{nameof(AsBool)} * {optionKey}");
             var preferences = _database.Preferences;
-            var hideHistory = false;
+            var value = false;
 
             try
             {
                 if (preferences.Preferences.ContainsKey(optionKey))
                 {
-                    hideHistory = preferences.Preferences[optionKey].Value.ToString().ToUpper() == "TRUE";
+                    value = preferences.Preferences[optionKey].Value.ToString().ToUpper() == "TRUE";
                 }
 
-                Log.LogDebug($"{nameof(AsBool)} * result {hideHistory.ToString().ToUpper()}");
+                Log.LogDebug($"{nameof(AsBool)} * result {value.ToString().ToUpper()}");
             }
             catch (Exception e)
             {
                 Log.LogDebug($"{nameof(AsBool)} * failed {e.Message}");
             }
 
-            return hideHistory;
+            return value;
         }
     }
 }

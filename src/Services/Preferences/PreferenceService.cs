@@ -124,7 +124,7 @@ namespace Act.Outlook.API.Services.Preferences
 
             try
             {
-                _logSupport.LogDebug($"({string.Join(", ", setPreferences.Select(np => (string) np.Key))}");
+                _logSupport.LogDebug($"({string.Join(", ", setPreferences.Select(np => np.Key))}");
 
                 foreach (var chgPreference in setPreferences)
                 {

@@ -46,7 +46,7 @@ namespace Act.Outlook.API.Services.Preferences
                 reader.ReadEndElement();
 
                 reader.ReadStartElement("value");
-                var source = (object)itemSerializer.Deserialize(reader);
+                var source = itemSerializer.Deserialize(reader);
                 reader.ReadEndElement();
 
                 // Null values are skipped, so they do not survive a round trip. A duplicate key
